@@ -1,0 +1,41 @@
+using System;
+
+namespace Mivolix.DocumentCapture.Action
+{
+    /// <summary>
+    /// Carries DriveId beside Id, so a folder is held together with the drive it belongs to.
+    /// </summary>
+    public class FolderInfo
+    {
+        public string Id { get; set; }
+        public string DriveId {  get; set; }
+        public string DisplayName {  get; set; }
+
+        /// <summary>
+        /// All three values are stored as given; null or empty strings are not rejected.
+        /// </summary>
+        public FolderInfo(string id, string driveId, string displayName)
+        {
+            Id = id;
+            DriveId = driveId;
+            DisplayName = displayName;
+        }
+    }
+
+    public class FileSystemInfo
+    {
+        public DateTime createdDateTime { get; set; }
+        public DateTime lastModifiedDateTime { get; set; }
+    }
+
+    public class Folder
+    {
+        public int childCount { get; set; }
+    }
+
+    public class ParentReference
+    {
+        public string driveId { get; set; }
+        public string driveType { get; set; }
+    }
+}
