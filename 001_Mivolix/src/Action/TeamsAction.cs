@@ -91,6 +91,16 @@ namespace Mivolix.DocumentCapture.Action
         private string RedirectURI = "https://login.live.com/oauth20_desktop.srf";
 
         /// <summary>
+        /// Microsoft Graph's address, or the TEAMS_GRAPH_URL environment variable, read on each use.
+        /// </summary>
+        internal static string GraphUrl => Environment.GetEnvironmentVariable("TEAMS_GRAPH_URL") ?? "https://graph.microsoft.com/v1.0";
+
+        /// <summary>
+        /// The sign-in service's OAuth address, or the TEAMS_LOGIN_URL environment variable.
+        /// </summary>
+        internal static string LoginUrl => Environment.GetEnvironmentVariable("TEAMS_LOGIN_URL") ?? "https://login.microsoftonline.com/common/oauth2/v2.0";
+
+        /// <summary>
         /// Non-null means signed in as far as IsLoggedIn is concerned; every CreateClient result
         /// replaces it and ResetSettings clears it.
         /// </summary>
@@ -511,7 +521,7 @@ namespace Mivolix.DocumentCapture.Action
         public GraphServiceClient CreateClient(string TokenType, string AccessToken)
         {
             var graphClient = new GraphServiceClient(
-                 "https://graph.microsoft.com/v1.0",
+                 GraphUrl,
                  new DelegateAuthenticationProvider(
                      async (requestMessage) => {
                          requestMessage.Headers.Authorization = new AuthenticationHeaderValue(
@@ -547,7 +557,7 @@ namespace Mivolix.DocumentCapture.Action
                     };
                     // Posts the parameters as a form-encoded body, which is the shape the OAuth
                     // token endpoint accepts.
-                    using (HttpResponseMessage res = await client.PostAsync("https://login.microsoftonline.com/common/oauth2/v2.0/token", new FormUrlEncodedContent(refreshParams))) {
+                    using (HttpResponseMessage res = await client.PostAsync(LoginUrl + "/token", new FormUrlEncodedContent(refreshParams))) {
                         try {
                             res.EnsureSuccessStatusCode();
                         } catch (Exception) {
@@ -676,7 +686,7 @@ namespace Mivolix.DocumentCapture.Action
                     _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", AccessToken);
                     _client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
-                    string url = "https://graph.microsoft.com/v1.0/" + "teams/" + teamInfo.Id + "/" + "channels/" + channelInfo.Id + "/" + "filesFolder";
+                    string url = GraphUrl + "/" + "teams/" + teamInfo.Id + "/" + "channels/" + channelInfo.Id + "/" + "filesFolder";
                     using (HttpResponseMessage response = await _client.GetAsync(url, cancellationToken)) {
                         // GETリクエスト成功
                         try {
@@ -792,7 +802,7 @@ namespace Mivolix.DocumentCapture.Action
                             // and the upload falls back to the selected folder.
                             DriveItem folder = new DriveItem {
                                 Name = relDir,
-                                Folder = new Folder(),
+                                Folder = new Microsoft.Graph.Folder(),
                                 AdditionalData = new Dictionary<string, object>() {
                                     { "@microsoft.graph.conflictBehavior", "fail" }
                                 }

@@ -252,7 +252,7 @@ namespace TeamsActionUI2
                 action?.ResetSettings();
                 MessageBox.Show(Window.GetWindow(this), ex.Message, "Document Capture Pro", MessageBoxButton.OK, MessageBoxImage.Exclamation);
             }
-
+            SettingsValueChanged?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -285,6 +285,7 @@ namespace TeamsActionUI2
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("JoinedTeamInfoList"));
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("ChannelInfoList"));
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("FolderTreeItemList"));
+            SettingsValueChanged?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -312,6 +313,7 @@ namespace TeamsActionUI2
                 if (SelectedTeamInfo != null)
                 {
                     action.GroupId = SelectedTeamInfo.Id;
+                    SettingsValueChanged?.Invoke(this, EventArgs.Empty);
                     // The token passed here comes from the new source, so this load is cancelled
                     // only by a later selection change.
                     ChannelInfoList = await action.GetChannelsAsync(cancellationTokenSource.Token, SelectedTeamInfo);
@@ -377,6 +379,7 @@ namespace TeamsActionUI2
                 if (SelectedChannelInfo != null)
                 {
                     action.ChannelId = SelectedChannelInfo.Id;
+                    SettingsValueChanged?.Invoke(this, EventArgs.Empty);
                 }
 
                 if (FolderTreeItemList != null)
@@ -451,6 +454,7 @@ namespace TeamsActionUI2
             {
                 action.ItemId = selectedItem.ItemId;
                 action.DriveId = selectedItem.DriveId;
+                SettingsValueChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 

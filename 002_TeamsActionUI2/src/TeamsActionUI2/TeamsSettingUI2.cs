@@ -36,9 +36,17 @@ namespace TeamsActionUI2
             }       
         }
 
+        /// <summary>
+        /// True when the control's action has every destination id that DoAction demands.
+        /// </summary>
         public bool IsValidSetting
         {
-            get { throw new NotImplementedException(); }
+            get
+            {
+                var action = control?.Action;
+                return action != null && !string.IsNullOrEmpty(action.GroupId) && !string.IsNullOrEmpty(action.ChannelId)
+                    && !string.IsNullOrEmpty(action.DriveId) && !string.IsNullOrEmpty(action.ItemId);
+            }
         }
         #endregion
 

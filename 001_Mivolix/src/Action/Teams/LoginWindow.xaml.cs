@@ -1,4 +1,5 @@
 using Microsoft.Graph;
+using Mivolix.DocumentCapture.Action;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -49,7 +50,7 @@ namespace Mivolix.Action.Teams
 		public string BuildAuthUrl()
 		{
 	
-			string url = Uri.EscapeUriString("https://login.microsoftonline.com/common/oauth2/v2.0/authorize?client_id=" + this.ApiKey + "&scope=offline_access Channel.ReadBasic.All Files.ReadWrite.All Team.ReadBasic.All User.Read&response_type=code&redirect_uri=" + this.RedirectUri);
+			string url = Uri.EscapeUriString(TeamsActionImpl.LoginUrl + "/authorize?client_id=" + this.ApiKey + "&scope=offline_access Channel.ReadBasic.All Files.ReadWrite.All Team.ReadBasic.All User.Read&response_type=code&redirect_uri=" + this.RedirectUri);
 			return url;
 		}
 
@@ -73,14 +74,14 @@ namespace Mivolix.Action.Teams
 				{
 					var code = segments["code"];
 					var payload = new Dictionary<string, string> {
-						{ "client_id", this.apiKey },
-						{ "redirect_uri", this.RedirectURI },
+						{ "client_id", this.ApiKey },
+						{ "redirect_uri", this.RedirectUri },
 						{ "code" , code },
 						{ "grant_type", "authorization_code" } };
 
 					var httpClient = new HttpClient();
 					using (var res = await httpClient.PostAsync(
-						"https://login.microsoftonline.com/common/oauth2/v2.0/token",
+						TeamsActionImpl.LoginUrl + "/token",
 						new FormUrlEncodedContent(payload)))
 					{
 						var content = await res.Content.ReadAsStringAsync();

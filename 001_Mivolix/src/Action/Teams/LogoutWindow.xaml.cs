@@ -1,4 +1,5 @@
 using Microsoft.Graph;
+using Mivolix.DocumentCapture.Action;
 using System;
 using System.Windows;
 using System.Windows.Navigation;
@@ -27,7 +28,7 @@ namespace Mivolix.Action.Teams
 		/// <returns>URL</returns>
 		public string BuildAuthUrl()
 		{
-			string url = Uri.EscapeUriString("https://login.microsoftonline.com/common/oauth2/v2.0/logout?post_logout_redirect_uri=" + this.RedirectURI);
+			string url = Uri.EscapeUriString(TeamsActionImpl.LoginUrl + "/logout?post_logout_redirect_uri=" + this.RedirectURI);
 			return url;
 		}
 
@@ -44,6 +45,10 @@ namespace Mivolix.Action.Teams
 		/// </summary>
 		private void Browser_Navigated(object sender, NavigationEventArgs e)
 		{
+			if (e.Uri != null && e.Uri.AbsoluteUri.StartsWith(this.RedirectURI))
+			{
+				Close();
+			}
 		}
 
 		/// <summary>

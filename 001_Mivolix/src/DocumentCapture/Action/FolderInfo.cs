@@ -22,6 +22,16 @@ namespace Mivolix.DocumentCapture.Action
         }
     }
 
+    /// <summary>
+    /// A channel's files folder as the filesFolder request returns it.
+    /// </summary>
+    public class RootFolderInfo
+    {
+        public string id { get; set; }
+        public string name { get; set; }
+        public ParentReference parentReference { get; set; }
+    }
+
     public class FileSystemInfo
     {
         public DateTime createdDateTime { get; set; }
