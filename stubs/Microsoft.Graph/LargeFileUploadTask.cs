@@ -16,8 +16,6 @@ namespace Microsoft.Graph
     public class UploadResult<T>
     {
         public bool UploadSucceeded { get; set; }
-
-        public T ItemResponse { get; set; }
     }
 
     /// <summary>
@@ -64,10 +62,7 @@ namespace Microsoft.Graph
                 }
                 sent += slice.Length;
                 progress?.Report(sent);
-                if (sent == total && JObject.Parse(body)["id"] != null) {
-                    result.ItemResponse = GraphServiceClient.FromJson<T>(body);
-                    result.UploadSucceeded = true;
-                }
+                result.UploadSucceeded = sent == total && JObject.Parse(body)["id"] != null;
             }
             return result;
         }

@@ -50,11 +50,14 @@ namespace TeamsAction.Tests
         }
 
         [Fact]
-        public async Task UnreachableServerGivesTheNetworkMessage()
+        public async Task StoppedServerGivesTheNetworkMessage()
         {
             TeamsActionImpl action = await graph.SignInAsync();
+            var stopped = new GraphServer.GraphServer(graph.Root, GraphServerFixture.FreePort(), GraphServerFixture.UserName);
+            stopped.Start();
+            stopped.Stop();
             string graphUrl = Environment.GetEnvironmentVariable("TEAMS_GRAPH_URL");
-            Environment.SetEnvironmentVariable("TEAMS_GRAPH_URL", "http://127.0.0.1:" + GraphServerFixture.FreePort() + "/v1.0");
+            Environment.SetEnvironmentVariable("TEAMS_GRAPH_URL", stopped.GraphUrl);
             try {
                 action.graphServiceClient = action.CreateClient(action.TokenType, action.AccessToken);
 
