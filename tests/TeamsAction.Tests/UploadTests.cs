@@ -59,6 +59,24 @@ namespace TeamsAction.Tests
         }
 
         [Fact]
+        public async Task SavedAccessTokenTheServerNoLongerKnowsIsRefreshedBeforeEachFile()
+        {
+            TeamsActionImpl signedIn = await graph.CreateActionAsync("Finance", "Invoices");
+            signedIn.AccessToken = "expired";
+            TeamsActionImpl action = GraphServerFixture.Reload(signedIn);
+            string first = Source("inv17.pdf", new byte[] { 1, 7 });
+            string second = Source("rec4.pdf", new byte[] { 4 });
+            action.AddFile(new ScannedFile(first));
+            action.AddFile(new ScannedFile(second));
+
+            Run(action);
+
+            string folder = Path.Combine(graph.Root, "Finance", "Invoices");
+            Assert.Equal(File.ReadAllBytes(first), File.ReadAllBytes(Path.Combine(folder, "inv17.pdf")));
+            Assert.Equal(File.ReadAllBytes(second), File.ReadAllBytes(Path.Combine(folder, "rec4.pdf")));
+        }
+
+        [Fact]
         public async Task LargeFileGoesUpWholeThroughAnUploadSession()
         {
             TeamsActionImpl action = await graph.CreateActionAsync("Sales", "Large");

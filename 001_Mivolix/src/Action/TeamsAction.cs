@@ -765,6 +765,7 @@ namespace Mivolix.DocumentCapture.Action
             ++UploadedFileCount;
 
             await RefreshClientAsync();
+            client = graphServiceClient;
 
             var requestPath = client.Drives[driveId].Items[itemId];
             // 親フォルダーが削除されていないか確認
