@@ -44,7 +44,10 @@ namespace TeamsAction.Tests
             action.AddFile(new ScannedFile(first));
             action.AddFile(new ScannedFile(second, "sub"));
 
-            Assert.Equal(new[] { 50, 100 }, Run(action));
+            // The scanner may still hold a file open for reading.
+            using (new FileStream(first, FileMode.Open, FileAccess.Read, FileShare.Read)) {
+                Assert.Equal(new[] { 50, 100 }, Run(action));
+            }
 
             string folder = Path.Combine(graph.Root, "Sales", "Upload");
             Assert.Equal(File.ReadAllBytes(first), File.ReadAllBytes(Path.Combine(folder, "scan.pdf")));
@@ -87,6 +90,11 @@ namespace TeamsAction.Tests
             Assert.Contains(100, Run(action));
 
             Assert.Equal(content, File.ReadAllBytes(Path.Combine(graph.Root, "Sales", "Large", "large.pdf")));
+
+            // A folder holds the name, so the service refuses the session's file.
+            Directory.CreateDirectory(Path.Combine(graph.Root, "Sales", "Large", "taken.pdf"));
+            action.AddFile(new ScannedFile(Source("taken.pdf", content)));
+            Assert.Throws<ActionException>(() => Run(action));
         }
 
         [Fact]

@@ -56,11 +56,9 @@ namespace Mivolix.Action
 		{
 			byte[] base64EncData = new byte[byteCount];
 			reader.ReadElementContentAsBase64(base64EncData, 0, byteCount);
-			using (MemoryStream memoryStream = new MemoryStream(base64EncData))
-			{
-				while (reader.ReadElementContentAsBase64(SerializationUtility.data, 0, SerializationUtility.data.Length) != 0);
-				return memoryStream;
-			}
+			MemoryStream memoryStream = new MemoryStream(base64EncData);
+			while (reader.ReadElementContentAsBase64(SerializationUtility.data, 0, SerializationUtility.data.Length) != 0);
+			return memoryStream;
 		}
 	}
 }

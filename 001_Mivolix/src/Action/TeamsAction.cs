@@ -223,7 +223,16 @@ namespace Mivolix.DocumentCapture.Action
 
             if (graphServiceClient == null) {
                 Console.WriteLine("DoAction\nThread ID : " + Thread.CurrentThread.ManagedThreadId.ToString());
-                Login();
+                // Login clears the destination, so the saved one is put back for this upload.
+                string[] destination = { GroupId, ChannelId, DriveId, ItemId };
+                try {
+                    Login();
+                } finally {
+                    GroupId = destination[0];
+                    ChannelId = destination[1];
+                    DriveId = destination[2];
+                    ItemId = destination[3];
+                }
             }
 
             try {
@@ -234,13 +243,14 @@ namespace Mivolix.DocumentCapture.Action
                 }
 
                 UploadedFileCount = 0;
+                UploadedProgressStatus = 0;
                 foreach (IFileInfo file in sendFiles) {
                     // Blocking on Result makes the files go up strictly in queue order on the
                     // calling thread. Exceptions from the async method arrive wrapped in
                     // AggregateException.
                     bool result = UploadFileAsync(graphServiceClient, file, ProgressChanged, sendFiles.Count, DriveId, ItemId).Result;
                     // A false result stops the batch only when cancellation was requested. A large
-                    // upload that fails for another reason just moves on to the next file.
+                    // upload that the service refuses raises ActionException in UploadFileAsync.
                     if (shouldCancel && !result) {
                         throw new OperationCanceledException();
                     }
@@ -755,8 +765,8 @@ namespace Mivolix.DocumentCapture.Action
 
         /// <summary>
         /// totalPageNum is the number of files in the batch and drives every progress figure.
-        /// Returns false for a cancelled or failed large upload. Other failures are raised as
-        /// ActionException.
+        /// Returns false for a cancelled upload or a large upload that reports no success. Other
+        /// failures, a service error included, are raised as ActionException.
         /// </summary>
         private async Task<bool> UploadFileAsync(GraphServiceClient client, IFileInfo file, ProgressChangedEventHandler progressChanged, int totalPageNum, string driveId, string itemId)
         {
@@ -824,7 +834,7 @@ namespace Mivolix.DocumentCapture.Action
                 int progressValue = 0;
                 // A missing file throws here, and the outer catch turns it into an ActionException
                 // with that message.
-                using (FileStream fs = new FileStream(file.FileName, FileMode.Open)) {
+                using (FileStream fs = new FileStream(file.FileName, FileMode.Open, FileAccess.Read)) {
                     if (fs.Length < maxAllowedSize) {
                         // シンプルアップロード
                         await requestPath.ItemWithPath(targetFileName).Content.Request().PutAsync<DriveItem>(fs);
@@ -843,6 +853,9 @@ namespace Mivolix.DocumentCapture.Action
                         // 大容量ファイルアップロード
                         double largeFileUploadProg = 0;
                         double FileLength = fs.Length;
+                        // Reports can still arrive after this file raises UploadedProgressStatus, so
+                        // they build on the base it had when the file started.
+                        int progressBase = UploadedProgressStatus;
                         var uploadSession = await requestPath.ItemWithPath(targetFileName).CreateUploadSession().Request().PostAsync();
                         // 5 × 320 KiB = 1,638,400 bytes per slice, so a 4,000,000-byte file goes
                         // up in three slices: 1,638,400, 1,638,400 and 723,200.
@@ -858,7 +871,7 @@ namespace Mivolix.DocumentCapture.Action
                                 largeFileUploadProg = 100 * uploadedBytes / FileLength;
                             }
                             progressValue = Convert.ToInt32(largeFileUploadProg / totalPageNum);
-                            progressChanged?.Invoke(this, new ProgressChangedEventArgs(progressValue + UploadedProgressStatus, null));
+                            progressChanged?.Invoke(this, new ProgressChangedEventArgs(progressValue + progressBase, null));
                             if (shouldCancel) {
                                 // The session delete is started without being awaited. The
                                 // callback keeps running for any later progress reports.
@@ -877,7 +890,7 @@ namespace Mivolix.DocumentCapture.Action
                             } else {
                                 return false;
                             }
-                        }catch(ServiceException) {
+                        }catch(ServiceException) when (shouldCancel) {
                             return false;
                         }
                     }
@@ -900,8 +913,8 @@ namespace Mivolix.DocumentCapture.Action
 
         /// <summary>
         /// Only items that are files count as taken; a folder with the same name does not. The
-        /// counter is inserted before the last dot, so if "scan.pdf" and "scan (1).pdf" both exist
-        /// the result is "scan (2).pdf".
+        /// counter is inserted before the last dot, or at the end of a name without one, so if
+        /// "scan.pdf" and "scan (1).pdf" both exist the result is "scan (2).pdf".
         /// </summary>
         private async Task<string> CreateTargetFileNameAsync(IDriveItemRequestBuilder requestPath, string srcFileName)
         {
@@ -916,14 +929,15 @@ namespace Mivolix.DocumentCapture.Action
                 }
 
                 string retFileName = srcFileName;
+                int extensionIndex = srcFileName.LastIndexOf('.') < 0 ? srcFileName.Length : srcFileName.LastIndexOf('.');
                 for (int num = 1; fileList.Contains(retFileName); ++num) {
 
-                    retFileName = srcFileName.Insert(srcFileName.LastIndexOf('.'), " (" + num.ToString() + ")");
+                    retFileName = srcFileName.Insert(extensionIndex, " (" + num.ToString() + ")");
 
                     // Once the counter reaches Int32.MaxValue, a timestamp suffix is used instead
                     // and the search stops.
                     if (num == Int32.MaxValue) {
-                        retFileName = srcFileName.Insert(srcFileName.LastIndexOf('.'), DateTime.Now.ToString(" (yyyyMMddHHmmss)"));
+                        retFileName = srcFileName.Insert(extensionIndex, DateTime.Now.ToString(" (yyyyMMddHHmmss)"));
                         break;
                     }
                 }

@@ -496,6 +496,8 @@ namespace TeamsActionUI2
         /// </summary>
         private async Task UpdateFolderTreeViewAsync()
         {
+            // The source of this load; a later selection change cancels it and replaces the field.
+            CancellationToken cancellationToken = cancellationTokenSource.Token;
             try
             {
                 if (SelectedTeamInfo != null && SelectedChannelInfo != null)
@@ -529,7 +531,7 @@ namespace TeamsActionUI2
 
                     // The result is discarded if a newer selection cancelled the source while the
                     // tree was loading.
-                    if (SelectedChannelInfo != null && !cancellationTokenSource.IsCancellationRequested)
+                    if (SelectedChannelInfo != null && !cancellationToken.IsCancellationRequested)
                     {
                         FolderTreeItemList = folderTreeItems;
                     }

@@ -79,7 +79,7 @@ namespace Mivolix.Action.Teams
 						{ "code" , code },
 						{ "grant_type", "authorization_code" } };
 
-					var httpClient = new HttpClient();
+					using (var httpClient = new HttpClient())
 					using (var res = await httpClient.PostAsync(
 						TeamsActionImpl.LoginUrl + "/token",
 						new FormUrlEncodedContent(payload)))
