@@ -11,7 +11,7 @@ using System.Windows.Navigation;
 namespace Mivolix.Action.Teams
 {
 	/// <summary>
-	/// LoginForm.xaml の相互作用ロジック
+	/// LoginWindow.xaml の相互作用ロジック
 	/// </summary>
 	public partial class LoginWindow : Window
 	{

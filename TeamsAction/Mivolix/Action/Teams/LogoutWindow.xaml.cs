@@ -7,7 +7,7 @@ using System.Windows.Navigation;
 namespace Mivolix.Action.Teams
 {
 	/// <summary>
-	/// LogoutForm.xaml の相互作用ロジック
+	/// LogoutWindow.xaml の相互作用ロジック
 	/// </summary>
 	public partial class LogoutWindow : Window
 	{
