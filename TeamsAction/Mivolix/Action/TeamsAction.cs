@@ -40,8 +40,7 @@ namespace Mivolix.Action
     public class ActionFactory : IActionFactory
     {
         /// <summary>
-        /// TeamsActionImpl.TypeId returns this same GUID from its own literal, so both must be
-        /// changed together.
+        /// The type id of TeamsActionImpl, which its TypeId property also returns.
         /// </summary>
         public static readonly Guid TeamsActionGuid = new Guid("7A824824-E3E6-4BEF-A7CD-514E37C8F7F2");
 
@@ -86,7 +85,7 @@ namespace Mivolix.DocumentCapture.Action
         /// </summary>
         private const string ApiKey = "YOUR_CLIENT_ID";
         /// <summary>
-        /// RefreshClientAsync uses its own local string with the same value, so the two must match.
+        /// The OAuth redirect address, sent to the login window and in the refresh request.
         /// </summary>
         private string RedirectURI = "https://login.live.com/oauth20_desktop.srf";
 
@@ -109,7 +108,7 @@ namespace Mivolix.DocumentCapture.Action
         /// Key passed to EncryptUtility for every encrypted element written and read; values saved
         /// under another key fail to decrypt, and ReadXml then keeps the stored text as it is.
         /// </summary>
-        private const string SEQUENCE = "YOUR_ENCRYPTION_KEY";
+        private const string EncryptionKey = "YOUR_ENCRYPTION_KEY";
 
         /// <summary>
         /// Set by Cancel and reset at the start of DoAction. It is read after each small upload, in
@@ -197,7 +196,7 @@ namespace Mivolix.DocumentCapture.Action
         {
             get
             {
-                return new Guid("7A824824-E3E6-4BEF-A7CD-514E37C8F7F2");
+                return ActionFactory.TeamsActionGuid;
             }
         }
 
@@ -343,7 +342,7 @@ namespace Mivolix.DocumentCapture.Action
                 this.AccessToken = reader.ReadElementContentAsString();
                 if (this.AccessToken.Length > 0) {
                     try {
-                        this.AccessToken = EncryptUtility.DecryptString(this.AccessToken, SEQUENCE);
+                        this.AccessToken = EncryptUtility.DecryptString(this.AccessToken, EncryptionKey);
                     } catch (System.Security.Cryptography.CryptographicException) {
                     }
                 }
@@ -352,7 +351,7 @@ namespace Mivolix.DocumentCapture.Action
                 this.TokenType = reader.ReadElementContentAsString();
                 if (this.TokenType.Length > 0) {
                     try {
-                        this.TokenType = EncryptUtility.DecryptString(this.TokenType, SEQUENCE);
+                        this.TokenType = EncryptUtility.DecryptString(this.TokenType, EncryptionKey);
                     } catch (System.Security.Cryptography.CryptographicException) {
                     }
                 }
@@ -361,7 +360,7 @@ namespace Mivolix.DocumentCapture.Action
                 this.RefreshToken = reader.ReadElementContentAsString();
                 if (this.RefreshToken.Length > 0) {
                     try {
-                        this.RefreshToken = EncryptUtility.DecryptString(this.RefreshToken, SEQUENCE);
+                        this.RefreshToken = EncryptUtility.DecryptString(this.RefreshToken, EncryptionKey);
                     } catch (System.Security.Cryptography.CryptographicException) {
                     }
                 }
@@ -370,7 +369,7 @@ namespace Mivolix.DocumentCapture.Action
                 this.Code = reader.ReadElementContentAsString();
                 if (this.Code.Length > 0) {
                     try {
-                        this.Code = EncryptUtility.DecryptString(this.Code, SEQUENCE);
+                        this.Code = EncryptUtility.DecryptString(this.Code, EncryptionKey);
                     } catch (System.Security.Cryptography.CryptographicException) {
                     }
                 }
@@ -380,7 +379,7 @@ namespace Mivolix.DocumentCapture.Action
                 this.GroupId = reader.ReadElementContentAsString();
                 if (this.GroupId.Length > 0) {
                     try {
-                        this.GroupId = EncryptUtility.DecryptString(this.GroupId, SEQUENCE);
+                        this.GroupId = EncryptUtility.DecryptString(this.GroupId, EncryptionKey);
                     } catch (System.Security.Cryptography.CryptographicException) {
                     }
                 }
@@ -389,7 +388,7 @@ namespace Mivolix.DocumentCapture.Action
                 this.ChannelId = reader.ReadElementContentAsString();
                 if (this.ChannelId.Length > 0) {
                     try {
-                        this.ChannelId = EncryptUtility.DecryptString(this.ChannelId, SEQUENCE);
+                        this.ChannelId = EncryptUtility.DecryptString(this.ChannelId, EncryptionKey);
                     } catch (System.Security.Cryptography.CryptographicException) {
                     }
                 }
@@ -398,7 +397,7 @@ namespace Mivolix.DocumentCapture.Action
                 this.DriveId = reader.ReadElementContentAsString();
                 if (this.DriveId.Length > 0) {
                     try {
-                        this.DriveId = EncryptUtility.DecryptString(this.DriveId, SEQUENCE);
+                        this.DriveId = EncryptUtility.DecryptString(this.DriveId, EncryptionKey);
                     } catch (System.Security.Cryptography.CryptographicException) {
                     }
                 }
@@ -407,7 +406,7 @@ namespace Mivolix.DocumentCapture.Action
                 this.ItemId = reader.ReadElementContentAsString();
                 if (this.ItemId.Length > 0) {
                     try {
-                        this.ItemId = EncryptUtility.DecryptString(this.ItemId, SEQUENCE);
+                        this.ItemId = EncryptUtility.DecryptString(this.ItemId, EncryptionKey);
                     } catch (System.Security.Cryptography.CryptographicException) {
                     }
                 }
@@ -435,14 +434,14 @@ namespace Mivolix.DocumentCapture.Action
             writer.WriteElementString("Version", "1.00");
             writer.WriteElementString("Name", this.Name);
             writer.WriteElementString("Id", this.Id.ToString("D"));
-            EncryptUtility.WriteEncodeTextToXml(writer, "AccessToken", this.AccessToken, SEQUENCE);
-            EncryptUtility.WriteEncodeTextToXml(writer, "TokenType", this.TokenType, SEQUENCE);
-            EncryptUtility.WriteEncodeTextToXml(writer, "RefreshToken", this.RefreshToken, SEQUENCE);
-            EncryptUtility.WriteEncodeTextToXml(writer, "Code", this.Code, SEQUENCE);
-            EncryptUtility.WriteEncodeTextToXml(writer, "GroupId", this.GroupId, SEQUENCE);
-            EncryptUtility.WriteEncodeTextToXml(writer, "ChannelId", this.ChannelId, SEQUENCE);
-            EncryptUtility.WriteEncodeTextToXml(writer, "DriveId", this.DriveId, SEQUENCE);
-            EncryptUtility.WriteEncodeTextToXml(writer, "ItemId", this.ItemId, SEQUENCE);
+            EncryptUtility.WriteEncodeTextToXml(writer, "AccessToken", this.AccessToken, EncryptionKey);
+            EncryptUtility.WriteEncodeTextToXml(writer, "TokenType", this.TokenType, EncryptionKey);
+            EncryptUtility.WriteEncodeTextToXml(writer, "RefreshToken", this.RefreshToken, EncryptionKey);
+            EncryptUtility.WriteEncodeTextToXml(writer, "Code", this.Code, EncryptionKey);
+            EncryptUtility.WriteEncodeTextToXml(writer, "GroupId", this.GroupId, EncryptionKey);
+            EncryptUtility.WriteEncodeTextToXml(writer, "ChannelId", this.ChannelId, EncryptionKey);
+            EncryptUtility.WriteEncodeTextToXml(writer, "DriveId", this.DriveId, EncryptionKey);
+            EncryptUtility.WriteEncodeTextToXml(writer, "ItemId", this.ItemId, EncryptionKey);
         }
 
         #endregion
@@ -528,15 +527,15 @@ namespace Mivolix.DocumentCapture.Action
         /// A client therefore keeps using the token it was built with, which is why a new one is
         /// built after each refresh.
         /// </summary>
-        public GraphServiceClient CreateClient(string TokenType, string AccessToken)
+        public GraphServiceClient CreateClient(string tokenType, string accessToken)
         {
             var graphClient = new GraphServiceClient(
                  GraphUrl,
                  new DelegateAuthenticationProvider(
                      async (requestMessage) => {
                          requestMessage.Headers.Authorization = new AuthenticationHeaderValue(
-                             TokenType,
-                             AccessToken);
+                             tokenType,
+                             accessToken);
                      }));
             if (graphClient != null) {
                 // サインイン成功
@@ -552,7 +551,6 @@ namespace Mivolix.DocumentCapture.Action
         /// sign-in.
         /// </summary>
         public async System.Threading.Tasks.Task RefreshClientAsync() {
-            string redirectUrl = "https://login.live.com/oauth20_desktop.srf";
             try {
                 using (HttpClient client = new HttpClient()) {
                     // refresh
@@ -560,7 +558,7 @@ namespace Mivolix.DocumentCapture.Action
                     {
                         {"client_id", ApiKey},
                         {"refresh_token", RefreshToken},
-                        {"redirect_uri", redirectUrl},
+                        {"redirect_uri", RedirectURI},
                         {"code", Code},
                         // Documentにはrefresh_tokenは入れていないが、これがないとIdnetifyが無いよエラーになる。
                         {"grant_type", "refresh_token"}
@@ -875,13 +873,13 @@ namespace Mivolix.DocumentCapture.Action
                             if (shouldCancel) {
                                 // The session delete is started without being awaited. The
                                 // callback keeps running for any later progress reports.
-                                uptask?.DeleteSessionAsync();
+                                uptask.DeleteSessionAsync();
                             }
                         });
                         try {
                             // The second argument gives each slice a single attempt, with no
                             // retry.
-                            var uploadResult = await uptask?.UploadAsync(progress, 1);
+                            var uploadResult = await uptask.UploadAsync(progress, 1);
                             if (uploadResult.UploadSucceeded) {
 
                                 // Sets the base that the next large file's progress builds on.
