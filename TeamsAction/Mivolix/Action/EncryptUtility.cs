@@ -110,11 +110,11 @@ namespace Mivolix.Action
 					var encryptor = aesManaged.CreateEncryptor();
 					using (var cryptostream = new CryptoStream(ms, encryptor, CryptoStreamMode.Write))
 					{
-						using (var writer = new MemoryStream(Encoding.UTF8.GetBytes(text)))
+						using (var inputStream = new MemoryStream(Encoding.UTF8.GetBytes(text)))
 						{
 							var buffer = new byte[1024];
 							int readCount;
-							while ((readCount = writer.Read(buffer, 0, buffer.Length)) > 0)
+							while ((readCount = inputStream.Read(buffer, 0, buffer.Length)) > 0)
 							{
 								cryptostream.Write(buffer, 0, readCount);
 							}

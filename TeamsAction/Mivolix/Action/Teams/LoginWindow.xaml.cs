@@ -15,8 +15,6 @@ namespace Mivolix.Action.Teams
 	/// </summary>
 	public partial class LoginWindow : Window
 	{
-		private string apiKey = "YOUR_CLIENT_ID";
-		private string RedirectURI = @"https://login.live.com/oauth20_desktop.srf";
 		public LoginWindow(string apiKey, string redirectUri)
 		{
 			InitializeComponent();
