@@ -63,10 +63,10 @@ namespace TeamsActionUI2
     /// </summary>
     public sealed class IndexToBoolConverter : IValueConverter
     {
-        // For a combo box to set first index when it is binging, return different value from SelectedIndex value.
+        // For a combo box to set first index when it is binding, return different value from SelectedIndex value.
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return ((int)value) == -1 ? false : true;
+            return (int)value != -1;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

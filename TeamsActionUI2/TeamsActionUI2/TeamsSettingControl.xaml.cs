@@ -295,8 +295,6 @@ namespace TeamsActionUI2
         {
             try
             {
-                // This captured token is not used; later calls read the new source's token.
-                var cancellationToken = cancellationTokenSource.Token;
                 cancellationTokenSource.Cancel();
                 cancellationTokenSource = new CancellationTokenSource();
 
@@ -372,7 +370,6 @@ namespace TeamsActionUI2
         {
             try
             {
-                var cancellationToken = cancellationTokenSource.Token;
                 cancellationTokenSource.Cancel();
                 cancellationTokenSource = new CancellationTokenSource();
 
@@ -509,7 +506,7 @@ namespace TeamsActionUI2
                     // is reported as an error rather than shown as an empty tree.
                     if (rootInfo?.Id != null && SelectedTeamInfo != null)
                     {
-                        ObservableCollection<FolderTreeItem> folderInfoItems = new ObservableCollection<FolderTreeItem>
+                        folderTreeItems = new ObservableCollection<FolderTreeItem>
                         {
 
                             new FolderTreeItem
@@ -520,7 +517,6 @@ namespace TeamsActionUI2
                                 Children = await GetChildrenRecursivelyAsync(rootInfo.DriveId, rootInfo.Id)
                             }
                         };
-                        folderTreeItems = folderInfoItems;
                     }
                     else
                     {

@@ -14,7 +14,7 @@ namespace TeamsActionUI2
             {
                 if (control != null)
                 {
-                    return (IAction)control.Action;
+                    return control.Action;
                 }
                 else
                 {
@@ -58,13 +58,13 @@ namespace TeamsActionUI2
                 // Copies the control's current settings, then gives the copy a fresh Guid and an
                 // empty Name so a new step never shares an identity with the one it was copied
                 // from.
-                var proArgument = new Mivolix.DocumentCapture.Action.TeamsActionImpl(control.Action);
-                proArgument.Id = Guid.NewGuid();
-                proArgument.Name = string.Empty;
+                var newAction = new Mivolix.DocumentCapture.Action.TeamsActionImpl(control.Action);
+                newAction.Id = Guid.NewGuid();
+                newAction.Name = string.Empty;
                 // The control is pointed at the new copy, so later edits in the screen change the
                 // returned object.
-                control.Action = proArgument;
-                return proArgument;
+                control.Action = newAction;
+                return newAction;
             }
             else
             {
@@ -76,9 +76,8 @@ namespace TeamsActionUI2
 
         public System.Windows.Controls.UserControl CreateControl()
         {
-            var proArgument = new Mivolix.DocumentCapture.Action.TeamsActionImpl();
             control = new TeamsSettingControl();
-            control.SettingsValueChanged += TeamsSetingChanged;
+            control.SettingsValueChanged += TeamsSettingChanged;
             return control;
         }
         #endregion
@@ -86,7 +85,7 @@ namespace TeamsActionUI2
         #region EventHandler
         public event EventHandler SettingValueChanged;
 
-        private void TeamsSetingChanged(object sender, EventArgs e)
+        private void TeamsSettingChanged(object sender, EventArgs e)
         {
             if (this.SettingValueChanged != null)
             {
